@@ -27,10 +27,9 @@ namespace TempoStation
         {
             base.OnNavigatedTo(e);
 
-            // The About string is put on the help pivot item and the Help string on the about
-            // item.
-            this.HelpPivotItem.Header = AppResources.About;
-            this.AboutPivotItem.Header = AppResources.Help;
+            // The Help string heads the help pivot item and the About string the about item.
+            this.HelpPivotItem.Header = AppResources.Help;
+            this.AboutPivotItem.Header = AppResources.About;
             this.authorTxk.Text = AppResources.Author;
             this.rateButton.Content = AppResources.Review;
             this.contactButton.Content = AppResources.Contact;

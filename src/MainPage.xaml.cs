@@ -12,7 +12,6 @@ using Microsoft.Phone.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using System.Reflection;
-using Microsoft.Phone.Info;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows.Threading;

@@ -1,6 +1,5 @@
 using System.Windows.Media;
 using System.Windows;
-using System.Windows.Resources;
 using Microsoft.Phone.Controls;
 
 namespace TempoStation.Utility

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -24,13 +25,16 @@ namespace TempoStation.Tests
         public static List<string> Run(string[] lines, bool keep = false, string culture = "en_US.UTF-8", string until = null)
         {
             if (!keep) File.Delete(Path.Combine(Path.GetDirectoryName(Program), "__ApplicationSettings"));
-            var start = new ProcessStartInfo("dotnet", $"\"{Program}\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("dotnet", $"\"{Program}\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["LC_ALL"] = culture;
             using (Process handset = Process.Start(start))
             {
                 var printed = new BlockingCollection<string>();
                 handset.OutputDataReceived += (sender, e) => { if (e.Data == null) printed.CompleteAdding(); else printed.Add(e.Data); };
+                var errors = new List<string>();
+                handset.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (errors) errors.Add(e.Data); };
                 handset.BeginOutputReadLine();
+                handset.BeginErrorReadLine();
                 foreach (string line in lines) handset.StandardInput.WriteLine(line);
                 if (until == null) handset.StandardInput.Close();
                 var output = new List<string>();
@@ -40,6 +44,10 @@ namespace TempoStation.Tests
                     if (line == until) break;
                 }
                 if (!handset.HasExited) handset.Kill();
+                handset.WaitForExit();
+                // What the app threw: the phone would have closed it.
+                Assert.Empty(errors);
+                Assert.DoesNotContain(output, line => line.StartsWith("cannot "));
                 return output;
             }
         }

@@ -87,18 +87,17 @@ namespace TempoStation.Tests
         }
 
         [Fact]
-        public void TapTempo_TwoTapsSetTheTempoUntilTheWindowCloses()
+        public void TapTempo_TwoTapsSetTheTempoUntilTheWindowCloses3sAfterTheLastTap()
         {
-            List<string> output = Handset.Run(new[] { "tap btnTap", "wait 500", "tap btnTap", "show", "wait 3500", "show", "tap btnTap", "show" });
+            List<string> output = Handset.Run(new[] { "tap btnTap", "wait 500", "tap btnTap", "show", "wait 2700", "tap btnTap", "show",
+                "wait 3500", "show", "tap btnTap", "show" });
 
             List<int> tempo = output.Shown("txkTempo").Select(Number).ToList();
             Assert.InRange(tempo[0], 100, 120);
-            List<string> button = output.Shown("btnTap");
-            Assert.EndsWith(Color0, button[0]);
-            Assert.EndsWith(White, button[1]);
+            Assert.InRange(tempo[1], 20, 22);
+            Assert.Equal(new[] { Color0, Color0, White, Color0 }, output.Shown("btnTap").Select(shown => shown.Substring(shown.Length - 9)));
             // After the window closed, a tap opens a new one and sets nothing.
-            Assert.Equal(tempo[0], tempo[2]);
-            Assert.EndsWith(Color0, button[2]);
+            Assert.Equal(tempo[1], tempo[3]);
         }
 
         [Fact]

@@ -48,7 +48,7 @@ namespace Handset
         /// <summary>
         /// Opens the page of the manifest's DefaultTask; from then on, the lights are printed.
         /// </summary>
-        public static void OpenFirstPage()
+        private static void OpenFirstPage()
         {
             string page = XDocument.Load("WMAppManifest.xml").Descendants("DefaultTask").First().Attribute("NavigationPage").Value;
             OnUIThread(() => _app.RootFrame.Navigate(new Uri("/" + page, UriKind.Relative)));

@@ -73,7 +73,7 @@ namespace Microsoft.Phone.Controls
 
     public enum PageOrientation
     {
-        Landscape = 2
+        Landscape
     }
 
     public class Pivot : Control

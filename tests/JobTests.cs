@@ -241,10 +241,8 @@ namespace TempoStation.Tests
             {
                 Popup Open(bool isTrialMessage)
                 {
-                    Popup popup = null;
-                    Phone.OnUIThread(() => popup = new Popup());
-                    Phone.OnUIThread(() => popup.Child = new PopupMessage(popup, isTrialMessage));
-                    popup.IsOpen = true;
+                    var popup = new Popup();
+                    Phone.OnUIThread(() => { popup.Child = new PopupMessage(popup, isTrialMessage); popup.IsOpen = true; });
                     return popup;
                 }
                 foreach (var (trial, answer, opened) in new[] { (true, "btnOk", "store page: this app (Applications)"), (false, "btnOk", "store review: this app"),

@@ -193,17 +193,15 @@ namespace Microsoft.Phone.Shell
     }
 
     /// <summary>
-    /// The app's tile on the Start screen: ActiveTiles holds its primary tile.
+    /// The app's tile on the Start screen: ActiveTiles holds its primary tile, which shows the
+    /// titles of its last update.
     /// </summary>
     public sealed class ShellTile
     {
-        internal FlipTileData Data;
-
         public static IEnumerable<ShellTile> ActiveTiles { get; } = new[] { new ShellTile() };
 
         public void Update(FlipTileData data)
         {
-            Data = data;
             Console.WriteLine($"tile: Title=\"{data.Title}\" BackTitle=\"{data.BackTitle}\"");
         }
     }

@@ -16,8 +16,8 @@ namespace TempoStation
     {
         public HelpPage()
         {
-            // The page subscribes but never unsubscribes, so the App keeps a reference to every
-            // HelpPage instance that was created.
+            // The page unsubscribes when Back leaves it, so the App keeps no reference to a
+            // page that is gone.
             InitializeComponent();
 
             (Application.Current as App).LicenceInfoChanged += LicenceInfoChanged;
@@ -70,7 +70,7 @@ namespace TempoStation
             if (stream == null)
                 return;
 
-            StreamReader reader = new StreamReader(stream);
+            using StreamReader reader = new StreamReader(stream);
             string help = reader.ReadToEnd();
 
             this.txkHelp.Text = help;
@@ -92,6 +92,13 @@ namespace TempoStation
             txkVersion.Text = string.Format("{0}.{1}.{2}.{3}", version.Major, version.Minor, version.Build, version.Revision);
         }
 
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+
+            if (e.NavigationMode == NavigationMode.Back)
+                (Application.Current as App).LicenceInfoChanged -= LicenceInfoChanged;
+        }
 
         private void Button_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {

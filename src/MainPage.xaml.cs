@@ -623,7 +623,11 @@ namespace TempoStation
                 // ManageBeat and ManageLed counts toward the next interval instead of adding to
                 // it.
                 stopwatch = Stopwatch.StartNew();
-                ManageBeat();
+                // Under the page's lock, so a ReInit from the UI thread lands between two beats.
+                lock (this)
+                {
+                    ManageBeat();
+                }
                 ManageLed();
 
                 // This is cleared only after a beat has been played, so a start that lands
@@ -830,9 +834,12 @@ namespace TempoStation
         /// </summary>
         private void ReInit()
         {
-            _1BCount = -1;
-            _currentBeatIndex = 1;
-            _currentBpmIndex = 2;
+            lock (this)
+            {
+                _1BCount = -1;
+                _currentBeatIndex = 1;
+                _currentBpmIndex = 2;
+            }
             UpdateTimeIntervalFromTempo();
             UpdateTimeMeasureFromTempo();
         }
@@ -870,8 +877,8 @@ namespace TempoStation
 
         private void RbtnFonctionUp_ManipulationStarted(object sender, ManipulationStartedEventArgs e)
         {
-            // The lock is on the page, and the playback thread takes no lock, so this only
-            // serialises UI handlers.
+            // The lock is on the page, as in the playback thread, so a beat sees the new values
+            // and the restarted bar together.
             lock (this)
             {
                 switch (SelectedFunction)

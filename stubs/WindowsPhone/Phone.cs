@@ -22,7 +22,13 @@ namespace Microsoft.Phone.Controls
         {
         }
 
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e)
+        {
+        }
+
         internal void NavigatedTo(NavigationEventArgs e) => OnNavigatedTo(e);
+
+        internal void NavigatedFrom(NavigationEventArgs e) => OnNavigatedFrom(e);
     }
 
     public class PhoneApplicationFrame : ContentControl
@@ -47,7 +53,7 @@ namespace Microsoft.Phone.Controls
             }
             string page = XElement.Load(xaml).Attribute(XamlLoader.X + "Class").Value;
             if (Content != null) _backStack.Push((PhoneApplicationPage)Content);
-            Show((PhoneApplicationPage)Activator.CreateInstance(app.GetType(page, true)));
+            Show((PhoneApplicationPage)Activator.CreateInstance(app.GetType(page, true)), NavigationMode.New);
             return true;
         }
 
@@ -57,15 +63,16 @@ namespace Microsoft.Phone.Controls
         internal bool GoBack()
         {
             if (_backStack.Count == 0) return false;
-            Show(_backStack.Pop());
+            Show(_backStack.Pop(), NavigationMode.Back);
             return true;
         }
 
-        private void Show(PhoneApplicationPage page)
+        private void Show(PhoneApplicationPage page, NavigationMode mode)
         {
+            var e = new NavigationEventArgs { NavigationMode = mode };
+            (Content as PhoneApplicationPage)?.NavigatedFrom(e);
             page.NavigationService = new NavigationService(this);
             Content = page;
-            var e = new NavigationEventArgs();
             Navigated?.Invoke(this, e);
             page.NavigatedTo(e);
         }
@@ -268,11 +275,19 @@ namespace Microsoft.Phone.Tasks
 
 namespace System.Windows.Navigation
 {
+    public enum NavigationMode
+    {
+        New,
+        Back
+    }
+
     public class NavigationEventArgs : EventArgs
     {
         internal NavigationEventArgs()
         {
         }
+
+        public NavigationMode NavigationMode { get; internal set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs

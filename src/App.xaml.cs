@@ -116,15 +116,15 @@ namespace TempoStation
                 return;
 
             {
-                Utilities.Writekey("IsStopped", this.MainPage.IsStopped);
-                Utilities.Writekey("Tempo", this.MainPage.CurrentTempo);
-                Utilities.Writekey("Function", this.MainPage.SelectedFunction);
-                Utilities.Writekey("BPMindex", this.MainPage.BpmIndex);
-                Utilities.Writekey("SubdivIndex", this.MainPage.SubdivIndex);
-                Utilities.Writekey("Volume", this.MainPage.CurrentVolume);
-                Utilities.Writekey("Volume2", this.MainPage.CurrentVolume2);
-                Utilities.Writekey("IsMetroLedSet", this.MainPage.IsMetroLedSet);
-                Utilities.Writekey("IsSecondSoundSet", this.MainPage.IsSecondSoundSet);
+                Utilities.Writekey(Utilities.IsStopped, this.MainPage.IsStopped);
+                Utilities.Writekey(Utilities.Tempo, this.MainPage.CurrentTempo);
+                Utilities.Writekey(Utilities.Function, this.MainPage.SelectedFunction);
+                Utilities.Writekey(Utilities.BPMindex, this.MainPage.BpmIndex);
+                Utilities.Writekey(Utilities.SubdivIndex, this.MainPage.SubdivIndex);
+                Utilities.Writekey(Utilities.Volume, this.MainPage.CurrentVolume);
+                Utilities.Writekey(Utilities.Volume2, this.MainPage.CurrentVolume2);
+                Utilities.Writekey(Utilities.IsMetroLedSet, this.MainPage.IsMetroLedSet);
+                Utilities.Writekey(Utilities.IsSecondSoundSet, this.MainPage.IsSecondSoundSet);
 
             }
         }

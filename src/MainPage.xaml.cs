@@ -325,27 +325,27 @@ namespace TempoStation
             // when the key is absent.
             if (!_valuesInited)
             {
-                var what = Utilities.Readkey(Utilities.IsStopped);
+                var storedIsStopped = Utilities.Readkey(Utilities.IsStopped);
                 // The function, BPM and subdivision indices are set before the tempo, so the tempo
                 // setter computes the interval and bar length from the restored signature and
                 // subdivision.
-                IsStopped = what == null || (bool)what;
-                var what1 = Utilities.Readkey(Utilities.Function);
-                SelectedFunction = what1 == null ? SelectedFunctions.Bpm : (SelectedFunctions)what1;
-                var what2 = Utilities.Readkey(Utilities.BPMindex);
-                BpmIndex = what2 == null ? 0 : (int)what2;
-                var what3 = Utilities.Readkey(Utilities.SubdivIndex);
-                SubdivIndex = what3 == null ? 0 : (int)what3;
-                var what4 = Utilities.Readkey(Utilities.Tempo);
-                CurrentTempo = what4 == null ? _defaultTempo : (int)what4;
-                var what5 = Utilities.Readkey(Utilities.IsMetroLedSet);
-                IsMetroLedSet = what5 == null || (bool)what5;
-                var what6 = Utilities.Readkey(Utilities.IsSecondSoundSet);
-                IsSecondSoundSet = what6 == null || (bool)what6;
-                var what7 = Utilities.Readkey(Utilities.Volume);
-                CurrentVolume = what7 == null ? 1 : (float)what7;
-                var what8 = Utilities.Readkey(Utilities.Volume2);
-                CurrentVolume2 = what8 == null ? 1 : (float)what8;
+                IsStopped = storedIsStopped == null || (bool)storedIsStopped;
+                var storedFunction = Utilities.Readkey(Utilities.Function);
+                SelectedFunction = storedFunction == null ? SelectedFunctions.Bpm : (SelectedFunctions)storedFunction;
+                var storedBpmIndex = Utilities.Readkey(Utilities.BPMindex);
+                BpmIndex = storedBpmIndex == null ? 0 : (int)storedBpmIndex;
+                var storedSubdivIndex = Utilities.Readkey(Utilities.SubdivIndex);
+                SubdivIndex = storedSubdivIndex == null ? 0 : (int)storedSubdivIndex;
+                var storedTempo = Utilities.Readkey(Utilities.Tempo);
+                CurrentTempo = storedTempo == null ? _defaultTempo : (int)storedTempo;
+                var storedIsMetroLedSet = Utilities.Readkey(Utilities.IsMetroLedSet);
+                IsMetroLedSet = storedIsMetroLedSet == null || (bool)storedIsMetroLedSet;
+                var storedIsSecondSoundSet = Utilities.Readkey(Utilities.IsSecondSoundSet);
+                IsSecondSoundSet = storedIsSecondSoundSet == null || (bool)storedIsSecondSoundSet;
+                var storedVolume = Utilities.Readkey(Utilities.Volume);
+                CurrentVolume = storedVolume == null ? 1 : (float)storedVolume;
+                var storedVolume2 = Utilities.Readkey(Utilities.Volume2);
+                CurrentVolume2 = storedVolume2 == null ? 1 : (float)storedVolume2;
                 _valuesInited = true;
             }
             // This guard keeps PlayMetronome to a single loop when the page is navigated to again.

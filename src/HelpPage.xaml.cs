@@ -8,7 +8,6 @@ using System.Reflection;
 using Microsoft.Phone.Tasks;
 using System.Xml.Linq;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace TempoStation
 {
@@ -56,8 +55,8 @@ namespace TempoStation
             catch (Exception)
             {
                 stream =
-                     Assembly.GetExecutingAssembly().GetManifestResourceStream(String.Format(
-                     "TempoStation.Resources.en_US.help.txt"));
+                     Assembly.GetExecutingAssembly().GetManifestResourceStream(
+                     "TempoStation.Resources.en_US.help.txt");
 
             }
 
@@ -79,7 +78,7 @@ namespace TempoStation
             // the page.
             ApplicationTitle2.Text = "STATION\tfree";
 
-            (this.buyAppButton as Button).Visibility = System.Windows.Visibility.Visible;
+            this.buyAppButton.Visibility = System.Windows.Visibility.Visible;
 
             // Reads the manifest shipped in the package to show the version declared there.
             XElement root = XDocument.Load("WMAppManifest.xml").Root;
@@ -126,7 +125,7 @@ namespace TempoStation
         private void ManageTrial()
         {
 
-            (this.buyAppButton as Button).Visibility =
+            this.buyAppButton.Visibility =
             (Application.Current as App).IsTrial ? Visibility.Visible : Visibility.Collapsed;
 
         }

@@ -59,7 +59,7 @@ namespace TempoStation
 
         private void LocalizeUI()
         {
-            txtTrial.Text = string.Format("Support this app and remove time limit and ads!");
+            txtTrial.Text = "Support this app and remove time limit and ads!";
             btnOk.Content = "Yes";
             btnNo.Content = "No thanks";
         }

@@ -645,8 +645,8 @@ namespace TempoStation
             // With _currentSubdiv subdivisions a beat spans _currentSubdiv+1 ticks. Index 1 is the
             // beat and indices 2.._currentSubdiv+1 are subdivisions. The other branch increments
             // the index, so it reaches _currentSubdiv+2, which marks the next main beat. From
-            // there line 639 resets it to 1 (or to 2 when there is no subdivision, which equals
-            // _currentSubdiv+2 and still counts as a main beat).
+            // there the last line of the main-beat branch sets it to 2, the first subdivision. With
+            // no subdivision 2 equals _currentSubdiv+2, and that line alternates 1 and 2.
             if (_currentBeatIndex == 1 || _currentBeatIndex == _currentSubdiv + 2) //1 ou 2
             {
                 // For an alternating signature such as 3-4, _currentBpmIndex picks which half is
